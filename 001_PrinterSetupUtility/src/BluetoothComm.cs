@@ -39,6 +39,7 @@ namespace PrinterSetupUtility
         public Bluetooth()
         {
             BluetoothBle = new BluetoothLEUnion(_serviceGuid, _writeCharacteristicGuid, _notifyCharacteristicGuid);
+            BluetoothBle.ValueChanged += Bluetooth_ValueChanged;
             RecDataEngine = new BluetoothRec();
             RecDataEngine.HasReceiveData = false;
 
@@ -161,6 +162,8 @@ namespace PrinterSetupUtility
         ************************************************************************************/
         private void Bluetooth_ValueChanged(MsgType type, string str, bool Isok, byte[] data)
         {
+            RecDataEngine.BleRecdata = data;
+            RecDataEngine.HasReceiveData = true;
 
 
         }
