@@ -2,6 +2,7 @@
 // 初始状态取自环境变量 DFU_PRINTER：normal（默认，正常模式）、boot（DFU模式）、none（未连接）。
 // 正常模式枚举为 VID_09C5/PID_0386，收到 10 FF 12 AA AA 后进入DFU模式，枚举为 VID_09E2/PID_106D；
 // DFU模式按 Protocol 的帧格式应答升级指令，0x07 重启回正常模式。
+// 测试可置 FlashFault，使写入的数据出错，校验和与文件不符。
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -14,6 +15,7 @@ namespace DFU_Program
         static List<byte> FlashData = new List<byte>();//已写入的数据
         static UInt32 NextIndex = 0;//下一个应收的包序号
         static byte[] ReData = new byte[0];//待读取的应答
+        static public bool FlashFault = false;//写入出错（测试用）
 
         public string PRINTER_VID;
         public string PRINTER_PID;
@@ -69,7 +71,7 @@ namespace DFU_Program
                         re[0] = 0x07;
                         break;
                     }
-                    for (int i = 0; i < Para[5] * 256 + Para[6]; i++) FlashData.Add(Para[7 + i]);
+                    for (int i = 0; i < Para[5] * 256 + Para[6]; i++) FlashData.Add((byte)(Para[7 + i] ^ (FlashFault ? 1 : 0)));
                     NextIndex++;
                     break;
                 case 0x06://校验：已写入数据的字节和

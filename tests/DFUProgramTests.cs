@@ -54,6 +54,28 @@ namespace Tests
         }
 
         [Fact]
+        public void ChecksumMismatchFailsTheUpgrade()
+        {
+            string file = Path.GetTempFileName() + ".bin";
+            File.WriteAllBytes(file, new byte[10]);
+            StringWriter output = new StringWriter();
+            TextWriter stdout = Console.Out;
+            Console.SetOut(output);
+            UsbDevice_Printer.FlashFault = true;
+            try
+            {
+                typeof(DFU).Assembly.EntryPoint.Invoke(null, new object[] { new[] { file, "-r" } });
+            }
+            finally
+            {
+                UsbDevice_Printer.FlashFault = false;
+                Console.SetOut(stdout);
+            }
+            Assert.Contains("校验失败", output.ToString());
+            Assert.DoesNotContain("字库升级完成", output.ToString());
+        }
+
+        [Fact]
         public void NoPrinterAttached()
         {
             string output = Run("none", "app.PRTU");

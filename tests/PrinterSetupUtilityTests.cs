@@ -19,6 +19,9 @@ namespace Tests
                 form.textBox_MAC.Text = "11:22:33:44:55:66";
                 form.button_BLETest.PerformClick();
                 Assert.Equal("测试失败", form.label_Result.Text);
+                form.textBox_MAC.Text = "aa:bb:cc:dd:ee:ff";
+                form.button_BLETest.PerformClick();
+                Assert.Equal("测试通过", form.label_Result.Text);
             }
         }
 

@@ -50,6 +50,9 @@ namespace PrinterSetupUtility
 
 
             BluetoothBle.Dispose();
+            //释放后重建，以便再次测试
+            BluetoothBle = new BluetoothLEUnion(_serviceGuid, _writeCharacteristicGuid, _notifyCharacteristicGuid);
+            BluetoothBle.ValueChanged += Bluetooth_ValueChanged;
 
 
         }
@@ -129,6 +132,7 @@ namespace PrinterSetupUtility
             RecDataEngine.HasReceiveData = false;
             if (RecDataEngine.BleRecdata.Length != 12)
             {
+                Disconnect();
                 return false;
             }
 
@@ -142,6 +146,7 @@ namespace PrinterSetupUtility
             // pass.
             if (string.Equals(BTT_MAC, MAC.Replace(":", ""))==false)
             {
+                Disconnect();
                 return false;
             }
 
@@ -195,7 +200,8 @@ namespace PrinterSetupUtility
 
             // Each two-character pair becomes one byte, and a pair that does not parse as hex
             // becomes 0.
-            for (int i = 0; i < mHex.Length; i += 2)
+            // A trailing odd character is ignored.
+            for (int i = 0; i + 1 < mHex.Length; i += 2)
 
                 if (!byte.TryParse(mHex.Substring(i, 2), NumberStyles.HexNumber, null, out vBytes[i / 2]))
 

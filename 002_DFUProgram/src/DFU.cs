@@ -93,17 +93,15 @@ namespace DFU_Program
                 return jg1;
             }
 
-            // When an upload step fails, the method returns before Close, so the device stays
-            // open.
             if (DFU_DEV.Open() == false)
             {
                 if (ProgressChange != null) ProgressChange.Invoke(jg, -1, 0, 0, ">USB打开失败", "USB打开失败");
                 jg1 = -1;
                 return jg1;
             }
-            // On the early failure returns the device is not closed here.
             if (UpdataonefileToUsb(jg, Updata, ProgressChange) != 0)
             {
+                DFU_DEV.Close();
                 jg1 = -1;
                 return jg1;
             }
@@ -157,6 +155,7 @@ namespace DFU_Program
 
             byte[] rebuff;
             byte TypeRe = 0;
+            if (DisplayUpdatePro == null) DisplayUpdatePro = delegate { };
 
             //1查询设备参数
             DisplayUpdatePro.Invoke(jg, -1, 0, 0, ">查询设备参数:", "查询设备参数");
@@ -298,8 +297,8 @@ namespace DFU_Program
                     }
                     else
                     {
-                        // A mismatch is shown, but the method still goes on and returns 0.
                         DisplayUpdatePro.Invoke(jg, -1, 0, 0, " 校验失败" + ud.Chack.ToString("X8") + " " + Chack.ToString("X8"), "校验失败");
+                        return 9;
                     }
                 }
                 else
@@ -322,9 +321,10 @@ namespace DFU_Program
                 {
                     DisplayUpdatePro.Invoke(jg, -1, 100, 0, " 查询升级后设备参数成功", "查询升级后设备参数成功");
                     DeviceInf DEV_INF = new DeviceInf();
-                    // Unlike the first query, the status byte is not stripped here, so it is
-                    // parsed as part of the first field.
-                    DEV_INF.GetDeviceInf(ParaRe);
+                    // Byte 0 of the reply is the status, as in the first query.
+                    byte[] DEVData = new byte[ParaRe.Length - 1];
+                    Array.Copy(ParaRe, 1, DEVData, 0, DEVData.Length);
+                    DEV_INF.GetDeviceInf(DEVData);
                 }
                 else
                 {

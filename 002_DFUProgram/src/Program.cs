@@ -10,6 +10,7 @@ namespace DFU_Program
     /// </summary>
     class Program
     {
+        int Progresslen = 0;//上次显示的进度数字长度
         //用于显示升级进度 、升级信息
         public void CmdSreemOp(bool Outin, int a,int b,int form, string s1, string s2)
         {
@@ -27,13 +28,13 @@ namespace DFU_Program
                         int x = Console.CursorLeft;
                         int y = Console.CursorTop;
                         // Moves the cursor back over the previous percentage so the next one
-                        // overwrites it. The step back is based on the new number's length, so
-                        // switching from 9% to 10% leaves one character off.
-                        int cursor = x - a.ToString().Length - 1;
+                        // overwrites it.
+                        int cursor = x - Progresslen - 1;
                         if (cursor < 0) x = 0;
                         else x = cursor;
                         Console.SetCursorPosition(x, y);
                         Console.Write(s1 + a + "%");
+                        Progresslen = a.ToString().Length;
                     }
                     else
                     {

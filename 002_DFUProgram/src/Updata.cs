@@ -111,12 +111,11 @@ namespace DFU_Program
         public string GetStringForFiledata(byte[] filedata, int index)
         {
             byte[] data = new byte[0];
-            // The scan runs until a zero byte. Without one, or if index equals the length, it
-            // throws IndexOutOfRange.
+            // The scan runs until a zero byte or the end of the data.
             if (filedata.Length < index) return "";
             int i = 0;
             int tindex = index;
-            while (filedata[tindex++] != 0)
+            while (tindex < filedata.Length && filedata[tindex++] != 0)
             {
                 i++;
             }
@@ -179,8 +178,8 @@ namespace DFU_Program
                 _Chack += filedata[i];
             }
 
-            // An empty file gives PacketNum 0, and indexing _PacketNum - 1 then wraps to
-            // uint.MaxValue and throws.
+            // An empty file gives PacketNum 0 and is reported as a failed read.
+            if (_PacketNum == 0) return 1;
             _PacketData = new byte[_PacketNum][];
             for (int i = 0; i < _PacketNum - 1; i++)
             {

@@ -1,6 +1,7 @@
 // 替身（stand-in）：本机没有蓝牙，此类模拟一台BLE打印机，只提供 PrinterSetupUtility 调用的成员。
 // 打印机地址取自环境变量 BLE_PRINTER_MAC（aa:bb:cc:dd:ee:ff 形式），地址相同才能连接；
 // 连接后写入 10 FF 30 12，经 ValueChanged 回 12 字节，第 6~11 字节为打印机地址。
+// Dispose 后此对象不能再连接。
 using System;
 using System.Threading.Tasks;
 
@@ -18,6 +19,7 @@ namespace BLEDevice
 
         string PrinterMac = Environment.GetEnvironmentVariable("BLE_PRINTER_MAC");
         volatile bool Connected = false;
+        volatile bool Disposed = false;
 
         public BluetoothLEUnion(string serviceGuid, string writeCharacteristicGuid, string notifyCharacteristicGuid)
         {
@@ -26,7 +28,7 @@ namespace BLEDevice
         //按MAC地址连接设备
         public Task SelectDeviceFromIdAsync(string mac)
         {
-            return Task.Run(() => Connected = PrinterMac != null && string.Equals(mac, PrinterMac, StringComparison.OrdinalIgnoreCase));
+            return Task.Run(() => Connected = !Disposed && PrinterMac != null && string.Equals(mac, PrinterMac, StringComparison.OrdinalIgnoreCase));
         }
 
         public bool GetCurrentWriteObject()
@@ -48,6 +50,7 @@ namespace BLEDevice
         public void Dispose()
         {
             Connected = false;
+            Disposed = true;
         }
     }
 }
