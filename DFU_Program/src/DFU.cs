@@ -142,8 +142,7 @@ namespace DFU_Program
         }
         static public int SendComm(byte Type, out byte[] redata, int readlength, int readTimeout)
         {
-            byte[] data = new byte[0];
-            return SendComm(Type, data, out redata, readlength, readTimeout);
+            return SendComm(Type, new byte[0], out redata, readlength, readTimeout);
         }
         /// <summary>
         /// Protocol order: query info (0x02), erase/control (0x03), data packets (0x04), checksum
@@ -159,7 +158,7 @@ namespace DFU_Program
 
             //1查询设备参数
             DisplayUpdatePro.Invoke(jg, -1, 0, 0, ">查询设备参数:", "查询设备参数");
-            if (SendComm((byte)0x02, out rebuff, 300, 3000) == 1)
+            if (SendComm(0x02, out rebuff, 300, 3000) == 1)
             {
                 byte[] ParaRe;
                 Protocol.AnalyzePacket(rebuff, out TypeRe, out ParaRe);
@@ -191,10 +190,10 @@ namespace DFU_Program
             DisplayUpdatePro.Invoke(jg, -1, 0, 0, ">发送升级控制命令:", "发送升级控制命令");
             //2 发送升级控制命令
             byte[] Para = new byte[9];
-            Para[0] = (byte)(ud.FlashSel);
+            Para[0] = ud.FlashSel;
             Protocol.Uint32ToByte(Para, 1, ud.StartAddr);
             Protocol.Uint32ToByte(Para, 5, ud.EndAddr);
-            if (SendComm((byte)0x03, Para, out rebuff, 100, 5000) == 1)
+            if (SendComm(0x03, Para, out rebuff, 100, 5000) == 1)
             {
                 //解析包
                 byte[] ParaRe;
@@ -217,8 +216,8 @@ namespace DFU_Program
             DisplayUpdatePro.Invoke(jg, -1, 0, 0, ">升级数据写入中:", "升级数据写入中");
             //3 发送升级升级数据包
             string pinfo = "";
-            if (ud.FlashSel == 0) pinfo = "正在写固件数据";
-            else if (ud.FlashSel == 1) pinfo = "正在写字库数据";
+            if (ud.FlashSel == (byte)FlashSel.FlashSel_app) pinfo = "正在写固件数据";
+            else if (ud.FlashSel == (byte)FlashSel.FlashSel_font) pinfo = "正在写字库数据";
             // Packet header: FlashSel, 4-byte big-endian packet index, 2-byte big-endian payload
             // length (at most 256).
             byte[] Para1 = new byte[7];
@@ -241,7 +240,7 @@ namespace DFU_Program
 
                 // Each packet is sent and acknowledged in turn; the device reports a packet sent
                 // out of order as error 0x07.
-                if (SendComm((byte)0x04, Para2, out rebuff, 100, 3000) == 1)
+                if (SendComm(0x04, Para2, out rebuff, 100, 3000) == 1)
                 {
                     //解析包
                     byte[] ParaRe;
@@ -276,7 +275,7 @@ namespace DFU_Program
             Protocol.Uint32ToByte(Para, 5, ud.EndAddr);
             // Long timeout, because the device checksums the whole written range before it
             // replies.
-            if (SendComm((byte)0x06, Para, out rebuff, 100, 40000) == 1)
+            if (SendComm(0x06, Para, out rebuff, 100, 40000) == 1)
             {
 
                 //解析包
@@ -313,7 +312,7 @@ namespace DFU_Program
             }
             DisplayUpdatePro.Invoke(jg, -1, 80, 0, ">查询升级后的设备参数:", "查询升级后的设备参数");
             //5查询设备参数
-            if (SendComm((byte)0x02, out rebuff, 300, 2000) == 1)
+            if (SendComm(0x02, out rebuff, 300, 2000) == 1)
             {
                 byte[] ParaRe;
                 Protocol.AnalyzePacket(rebuff, out TypeRe, out ParaRe);
@@ -346,7 +345,7 @@ namespace DFU_Program
         {
             byte[] rebuff =null;
             DFU_DEV.Open();
-            SendComm((byte)0x07, out rebuff, 100, 100);
+            SendComm(0x07, out rebuff, 100, 100);
             DFU_DEV.Close();
         }
 

@@ -52,8 +52,7 @@ namespace DFU_Program
 
         static public byte[] Package(byte Type)
         {
-            byte[] Para = new byte[0];
-            return Package(Type, Para, 0);
+            return Package(Type, new byte[0], 0);
         }
         //数据解包
         static public int AnalyzePacket(byte[] Data, out byte Type, out byte[] Para)
