@@ -132,7 +132,7 @@ namespace Tests
             Updata ud = new Updata();
             ud.ReadFile(0x08008000, Enumerable.Repeat((byte)0xff, 600).ToArray());
             Assert.Equal(new[] { 256, 256, 88 }, Enumerable.Range(0, (int)ud.PacketNum).Select(i => ud.GetPacket((uint)i).Length));
-            Assert.Equal(600u * 0xff, ud.Chack);
+            Assert.Equal(600u * 0xff, ud.Check);
             Assert.Equal(0x08008000u + 600, ud.EndAddr);
 
             ud.ReadFile(0, new byte[512]);

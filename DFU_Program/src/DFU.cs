@@ -284,19 +284,19 @@ namespace DFU_Program
                 //解析参数是否正常
                 if (TypeRe == 0x06 && ParaRe[0] == 0x00)
                 {
-                    // The device's 32-bit byte-sum, big-endian, compared with Updata.Chack.
-                    UInt32 Chack = 0;
-                    Chack += (UInt32)ParaRe[1] << 24;
-                    Chack += (UInt32)ParaRe[2] << 16;
-                    Chack += (UInt32)ParaRe[3] << 8;
-                    Chack += (UInt32)ParaRe[4];
-                    if (ud.Chack == Chack)
+                    // The device's 32-bit byte-sum, big-endian, compared with Updata.Check.
+                    UInt32 Check = 0;
+                    Check += (UInt32)ParaRe[1] << 24;
+                    Check += (UInt32)ParaRe[2] << 16;
+                    Check += (UInt32)ParaRe[3] << 8;
+                    Check += (UInt32)ParaRe[4];
+                    if (ud.Check == Check)
                     {
                         DisplayUpdatePro.Invoke(jg, -1, 20, 0, " 校验成功", "校验成功");
                     }
                     else
                     {
-                        DisplayUpdatePro.Invoke(jg, -1, 0, 0, " 校验失败" + ud.Chack.ToString("X8") + " " + Chack.ToString("X8"), "校验失败");
+                        DisplayUpdatePro.Invoke(jg, -1, 0, 0, " 校验失败" + ud.Check.ToString("X8") + " " + Check.ToString("X8"), "校验失败");
                         return 9;
                     }
                 }

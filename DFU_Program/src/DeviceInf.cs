@@ -14,7 +14,7 @@ namespace DFU_Program
         public string ProductModel = "未知";//设备型号
         public string HardwareVersion = "未知";//硬件版本
         public string FirmwareVersion = "未知";//固件版本
-        public string BootJmapAddr = "未知";//BOOT JMAP地址
+        public string BootJumpAddr = "未知";//BOOT JUMP地址
         public string BootMaxAppSize = "未知";
         public string BootZiku = "未知";//BOOT字库类型
         public string BootZikuSize = "未知";//字库大小
@@ -67,7 +67,7 @@ namespace DFU_Program
                             FirmwareVersion = PAR[1];
                             break;
                         case "JA":
-                            BootJmapAddr = PAR[1];
+                            BootJumpAddr = PAR[1];
                             break;
                         case "MS":
                             BootMaxAppSize = PAR[1];

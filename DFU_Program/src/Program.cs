@@ -12,7 +12,7 @@ namespace DFU_Program
     {
         int Progresslen = 0;//上次显示的进度数字长度
         //用于显示升级进度 、升级信息
-        public void CmdSreemOp(bool Outin, int a,int b,int form, string s1, string s2)
+        public void CmdScreenOp(bool Outin, int a,int b,int form, string s1, string s2)
         {
             if (Outin)
             {
@@ -58,7 +58,7 @@ namespace DFU_Program
             int flashsel = 0;
 
             DFU.ProgressChangeDele ProgressChange;
-            ProgressChange = new Program().CmdSreemOp;
+            ProgressChange = new Program().CmdScreenOp;
 
             string filepath = Directory.GetCurrentDirectory();
             string appfile1 = "";

@@ -92,9 +92,9 @@ namespace DFU_Program
         }
 
         //数据解包
-        static int PacketAnalyze(byte[] ReadData, UInt32 Datalen, out byte[] Paket)
+        static int PacketAnalyze(byte[] ReadData, UInt32 Datalen, out byte[] Packet)
         {
-            Paket = new byte[0];
+            Packet = new byte[0];
             if (Datalen < 13) return 0;
             // 320 is the largest reply accepted: a 300-byte parameter plus 6 header and 7 framing
             // bytes makes 313, with some margin.
@@ -114,10 +114,10 @@ namespace DFU_Program
                 return 0;
             }
             // Removes the 6-byte frame header and the checksum byte, leaving the body.
-            Paket = new byte[Datalen - 7];
+            Packet = new byte[Datalen - 7];
             for (int i = 0; i < Datalen - 7; i++)
             {
-                Paket[i] = ReadData[i + 6];
+                Packet[i] = ReadData[i + 6];
             }
             return 1;
         }

@@ -12,7 +12,7 @@ namespace DFU_Program
         UInt32 _StartAddr;
         UInt32 _EndAddr;
         UInt32 _DataLen;
-        UInt32 _Chack;
+        UInt32 _Check;
         byte _FlashSel;
         bool _Update_Produce_mode;
         UInt32 _PacketNum;
@@ -35,9 +35,9 @@ namespace DFU_Program
         {
             get { return _DataLen; }
         }
-        public UInt32 Chack
+        public UInt32 Check
         {
-            get { return _Chack; }
+            get { return _Check; }
         }
         public UInt32 PacketNum
         {
@@ -138,9 +138,9 @@ namespace DFU_Program
             return (data[0] + (data[1] << 8) + (data[2] << 16) + (data[3] << 24) - 0x08000000 - 0x8000);
         }
 
-        public int ReadFile(UInt32 Staraddr, byte[] filedata)
+        public int ReadFile(UInt32 Startaddr, byte[] filedata)
         {
-            _StartAddr = Staraddr;
+            _StartAddr = Startaddr;
 
             // The word at offset 28 of the image points to the name and version pointers. The
             // range checks skip this when that word is not a valid offset.
@@ -171,11 +171,11 @@ namespace DFU_Program
             {
                 _PacketNum = _DataLen / 256;
             }
-            _Chack = 0;
+            _Check = 0;
             for (int i = 0; i < _DataLen; i++)
             {
                 // 32-bit wraparound sum of every file byte, matching the device's checksum reply.
-                _Chack += filedata[i];
+                _Check += filedata[i];
             }
 
             // An empty file gives PacketNum 0 and is reported as a failed read.
